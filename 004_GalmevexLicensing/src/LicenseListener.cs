@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -63,7 +64,7 @@ namespace Galmevex.Licensing
         {
             var sender = new UdpClient { EnableBroadcast = true, ExclusiveAddressUse = false };
             var request = new LicenseRequest(_hostName) { SerialNumber = _ownSerialNumber, RequestType = RequestType.Request, InstanceId = _instanceId };
-            var ipep = new IPEndPoint(IPAddress.Broadcast, ListenPort);
+            var ipep = new IPEndPoint(BroadcastAddress, ListenPort);
             SendRequest(sender, request, ipep);
             // The short pause comes before the listener binds; replies that arrive earlier are not
             // received.
@@ -84,6 +85,19 @@ namespace Galmevex.Licensing
                 }
                 else
                     throw;
+            }
+        }
+
+        /// <summary>
+        /// The appSettings entry "LicenseListener.BroadcastAddress" points the broadcast at one
+        /// address, e.g. 127.0.0.1 for instances on this machine; without it the broadcast goes out.
+        /// </summary>
+        private static IPAddress BroadcastAddress
+        {
+            get
+            {
+                var address = ConfigurationManager.AppSettings["LicenseListener.BroadcastAddress"];
+                return String.IsNullOrEmpty(address) ? IPAddress.Broadcast : IPAddress.Parse(address);
             }
         }
 

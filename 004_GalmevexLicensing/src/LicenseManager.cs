@@ -159,6 +159,9 @@ namespace Galmevex.Licensing
             catch (Exception ex)
             {
                 Logger.Error("Exception while decrypting license file", ex);
+                // Closing a stream whose final block failed would throw the same error again.
+                csreader = null;
+                cs = null;
             }
             finally
             {
