@@ -38,7 +38,10 @@ namespace Galmevex.Log4View.NLog.Macros
             Token token;
             while ((token = Parse(source, ref start)) != null)
             {
+                var length = source.Length;
                 source = ReplaceToken(token, source);
+                // The search resumes behind the replaced text, wherever the replacement moved it.
+                start += source.Length - length;
             }
             return source;
         }
