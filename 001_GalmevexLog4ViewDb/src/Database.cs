@@ -9,7 +9,6 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using Galmevex.Log4View.App;
-using Galmevex.Log4View.Controls;
 using Galmevex.Log4View.Utils;
 using Galmevex.Log4View.Utils.Logging;
 

@@ -317,7 +317,9 @@ namespace Galmevex.Log4View.Db
                     var column = _columns.Find(dataColumn.ColumnName);
                     if (column != null && dataColumn.AutoIncrement && dataColumn.Unique)
                     {
-                        _messageKey = new MessageKey(dataColumn.ColumnName, dataColumn.DataType);                                               
+                        _messageKey = new MessageKey(dataColumn.ColumnName, dataColumn.DataType);
+                        // The read loop takes each message's key from the column flagged as key.
+                        column.IsKey = true;
                         break;
                     }
                 }

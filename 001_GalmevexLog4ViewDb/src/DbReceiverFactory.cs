@@ -75,7 +75,7 @@ namespace Galmevex.Log4View.Db
 		/// Returns null for appenders that are not database appenders, so other factories can
 		/// handle them.
 		/// </summary>
-		public ReceiverConfig CreateReceiverConfig(SourceConfig source, Log4ViewAppenderNode appender)
+		public ReceiverConfig CreateReceiverConfig(SourceConfig source, AppenderNode appender)
 		{
 			var dbAppender = appender as DbAppenderNode;
 			if (dbAppender == null)

@@ -46,5 +46,14 @@ namespace Galmevex.Log4View.Db.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log4View.chm.
+        /// </summary>
+        internal static string HelpPath {
+            get {
+                return ResourceManager.GetString("HelpPath", resourceCulture);
+            }
+        }
     }
 }
