@@ -46,8 +46,10 @@ namespace Galmevex.Log4View.Host
                     return 0;
                 case "receive":
                     return Receive(args[1], args.Skip(2).ToArray());
+                case "configure":
+                    return Configure(args[1]);
                 default:
-                    Console.WriteLine("usage: Host.exe import <nlog.config> | convert <old-config.xml> | receive <receiver.xml> [from until]");
+                    Console.WriteLine("usage: Host.exe import <nlog.config> | convert <old-config.xml> | receive <receiver.xml> [from until] | configure <receiver.xml>");
                     Console.WriteLine("receivers: {0}", string.Join(", ", _factories.Select(f => f.Name)));
                     Console.WriteLine("frameworks: {0}", string.Join(", ", _frameworks.Select(f => f.FrameworkId)));
                     return 2;
@@ -150,6 +152,27 @@ namespace Galmevex.Log4View.Host
                 receiver.CancelRead();
             }
             Console.WriteLine("Stopped.");
+            return 0;
+        }
+
+        /// <summary>
+        /// Opens the receiver's page in a dialog; OK writes the page back into the file.
+        /// </summary>
+        private static int Configure(string receiverFile)
+        {
+            var config = Load(receiverFile);
+            var factory = _factories.Single(f => f.ReceiverTypeId == config.ReceiverTypeId);
+            System.Windows.Forms.Application.EnableVisualStyles();
+            using (var form = new ReceiverForm(factory.Name + ": " + config.Name, true))
+            {
+                var control = factory.CreateReceiverControl(config, form);
+                form.Add(control);
+                if (form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                    return 1;
+                control.WriteConfiguration();
+                Save(factory, control.ReceiverConfig, receiverFile);
+                Console.WriteLine("read filter: {0} - {1}", form.ReadFilterStart, form.ReadFilterEnd);
+            }
             return 0;
         }
 

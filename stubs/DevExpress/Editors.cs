@@ -62,14 +62,11 @@ namespace DevExpress.XtraEditors
     public class ComboBoxEdit : UserControl
     {
         private readonly ComboBox _comboBox = new ComboBox { Dock = DockStyle.Fill };
-        private readonly FlowLayoutPanel _buttons = new FlowLayoutPanel { Dock = DockStyle.Right, AutoSize = true, WrapContents = false, Margin = Padding.Empty };
 
         public ComboBoxEdit()
         {
             Properties = new RepositoryItemComboBox(this);
-            Height = _comboBox.PreferredHeight;
             Controls.Add(_comboBox);
-            Controls.Add(_buttons);
             _comboBox.TextChanged += (s, e) => OnTextChanged(e);
             _comboBox.DropDown += (s, e) =>
             {
@@ -93,8 +90,8 @@ namespace DevExpress.XtraEditors
 
         public override Color ForeColor
         {
-            get { return _comboBox.ForeColor; }
-            set { _comboBox.ForeColor = value; }
+            get { return base.ForeColor; }
+            set { base.ForeColor = _comboBox.ForeColor = value; }
         }
 
         internal void AddButton(EditorButton button)
@@ -103,13 +100,13 @@ namespace DevExpress.XtraEditors
                 return;
             var control = new Button
             {
-                Text = button.Kind == ButtonPredefines.OK ? "OK" : button.Caption ?? "...",
-                Width = button.Width > 0 ? button.Width : 28, Height = _comboBox.PreferredHeight, Margin = Padding.Empty,
+                Text = button.Caption ?? (button.Kind == ButtonPredefines.OK ? "OK" : "..."),
+                Width = button.Width > 0 ? button.Width : 28, Dock = DockStyle.Right,
                 Enabled = button.Enabled, Visible = button.Visible
             };
             button.Control = control;
             control.Click += (s, e) => PressButton(button);
-            _buttons.Controls.Add(control);
+            Controls.Add(control);
         }
 
         /// <summary>

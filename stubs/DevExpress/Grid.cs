@@ -276,8 +276,11 @@ namespace DevExpress.XtraGrid.Views.Grid
                 gridColumn.ReadOnly = isCheck;
                 grid.Columns.Add(gridColumn);
             }
-            grid.AllowUserToAddRows = OptionsBehavior.AllowAddRows != DefaultBoolean.False && OptionsView.NewItemRowPosition != NewItemRowPosition.None;
-            grid.AllowUserToDeleteRows = OptionsBehavior.AllowDeleteRows != DefaultBoolean.False;
+            // The stand-in has no new-item row: WinForms would add an empty data object as soon as
+            // the focus reaches it.
+            grid.AllowUserToAddRows = false;
+            // Rows are deleted through DeleteRow, which the view's owner calls on the Delete key.
+            grid.AllowUserToDeleteRows = false;
             grid.DataSource = _gridControl.BindingSource;
         }
 
