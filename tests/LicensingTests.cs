@@ -176,6 +176,35 @@ namespace Galmevex.Tests
             }
         }
 
+        /// <summary>
+        /// Here the Windows system folder is empty, so the machine.config path lies beside the
+        /// current directory's parent.
+        /// </summary>
+        [Fact]
+        public void ModifyCryptoOidMap_AddsEachOidOnce()
+        {
+            var config = Path.Combine(_dir, "Microsoft.NET", "Framework", "v2.0.50727", "CONFIG", "machine.config");
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            Directory.CreateDirectory(Path.Combine(_dir, "run"));
+            File.WriteAllText(config, "<configuration><runtime /></configuration>");
+            var current = Environment.CurrentDirectory;
+            try
+            {
+                Environment.CurrentDirectory = Path.Combine(_dir, "run");
+                ConfigurationModifier.ModifyCryptoOidMap();
+                ConfigurationModifier.ModifyCryptoOidMap();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+            var doc = new XmlDocument();
+            doc.Load(config);
+            var entries = doc.SelectNodes("/configuration/mscorlib/cryptographySettings/oidMap/oidEntry");
+            Assert.Equal(6, entries.Count);
+            Assert.Equal("1.3.14.3.2.26", ((XmlElement)entries[2]).GetAttribute("name"));
+        }
+
         private static Tuple<int, int> Listen(string firstSerial, string secondSerial)
         {
             Tuple<int, int> seen = null;

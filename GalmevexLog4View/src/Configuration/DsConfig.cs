@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 
 namespace Galmevex.Log4View.Configuration
 {
@@ -12,41 +13,45 @@ namespace Galmevex.Log4View.Configuration
         public DsConfig()
         {
             DataSetName = "DsConfig";
-            Tables.Add(new ReceiversDataTable());
-            Tables.Add(new DBParametersDataTable());
+            Tables.Add(new ConfigTable<ReceiversRow>("Receivers", builder => new ReceiversRow(builder),
+                "Name", "ReceiverType", "FileOrHostName", "DatabaseProvider", "DatabaseTable", "ReadFromBeginning:bool"));
+            Tables.Add(new ConfigTable<DBParametersRow>("DBParameters", builder => new DBParametersRow(builder),
+                "Name", "ConversionPattern", "Key:bool", "ParserType", "Type"));
         }
 
-        public ReceiversDataTable Receivers
+        public ConfigTable<ReceiversRow> Receivers
         {
-            get { return (ReceiversDataTable)Tables["Receivers"]; }
+            get { return (ConfigTable<ReceiversRow>)Tables["Receivers"]; }
         }
 
-        public DBParametersDataTable DBParameters
+        public ConfigTable<DBParametersRow> DBParameters
         {
-            get { return (DBParametersDataTable)Tables["DBParameters"]; }
+            get { return (ConfigTable<DBParametersRow>)Tables["DBParameters"]; }
         }
 
-        public class ReceiversDataTable : TypedTableBase<ReceiversRow>
+        /// <summary>
+        /// A table of typed rows; its columns are strings unless named "Name:bool".
+        /// </summary>
+        public class ConfigTable<TRow> : TypedTableBase<TRow> where TRow : DataRow
         {
-            public ReceiversDataTable()
+            private readonly Func<DataRowBuilder, TRow> _newRow;
+
+            internal ConfigTable(string tableName, Func<DataRowBuilder, TRow> newRow, params string[] columns)
             {
-                TableName = "Receivers";
-                Columns.Add("Name", typeof(string));
-                Columns.Add("ReceiverType", typeof(string));
-                Columns.Add("FileOrHostName", typeof(string));
-                Columns.Add("DatabaseProvider", typeof(string));
-                Columns.Add("DatabaseTable", typeof(string));
-                Columns.Add("ReadFromBeginning", typeof(bool));
+                TableName = tableName;
+                _newRow = newRow;
+                foreach (var column in columns.Select(c => c.Split(':')))
+                    Columns.Add(column[0], column.Length > 1 ? typeof(bool) : typeof(string));
             }
 
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
             {
-                return new ReceiversRow(builder);
+                return _newRow(builder);
             }
 
             protected override Type GetRowType()
             {
-                return typeof(ReceiversRow);
+                return typeof(TRow);
             }
         }
 
@@ -85,29 +90,6 @@ namespace Galmevex.Log4View.Configuration
             public bool ReadFromBeginning
             {
                 get { return Field<bool>(this, "ReadFromBeginning"); }
-            }
-        }
-
-        public class DBParametersDataTable : TypedTableBase<DBParametersRow>
-        {
-            public DBParametersDataTable()
-            {
-                TableName = "DBParameters";
-                Columns.Add("Name", typeof(string));
-                Columns.Add("ConversionPattern", typeof(string));
-                Columns.Add("Key", typeof(bool));
-                Columns.Add("ParserType", typeof(string));
-                Columns.Add("Type", typeof(string));
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new DBParametersRow(builder);
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(DBParametersRow);
             }
         }
 
