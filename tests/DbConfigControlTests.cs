@@ -34,14 +34,12 @@ namespace Galmevex.Tests
             ExceptionMessageBox.ShowHandler = null;
         }
 
-        public int Updates { get; private set; }
         public bool UseReadFilter { get; set; }
         public DateTime ReadFilterStart { get; set; }
         public DateTime ReadFilterEnd { get; set; }
 
-        public void UpdateControls()
+        void IReceiverForm.UpdateControls()
         {
-            Updates++;
         }
 
         /// <summary>The page in a form, as the receiver dialog shows it.</summary>

@@ -48,12 +48,12 @@ namespace Galmevex.Tests
             XtraMessageBox.ShowHandler = null;
         }
 
-        public void ShowProgressBar(string text)
+        void IProgressView.ShowProgressBar(string text)
         {
             _progress.Add(text);
         }
 
-        public void UpdateProgress(int step, int steps, double fraction)
+        void IProgressView.UpdateProgress(int step, int steps, double fraction)
         {
         }
 
