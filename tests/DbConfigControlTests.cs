@@ -127,6 +127,17 @@ namespace Galmevex.Tests
         }
 
         [Fact]
+        public void ReadingColumnsAndReadFilter_CloseTheirConnections()
+        {
+            UseReadFilter = true;
+            var before = _table.Connections();
+            Open(_table.Config());
+            Find<SimpleButton>("btnReadColumns").PerformClick();
+            Find<SimpleButton>("btnReadColumns").PerformClick();
+            Assert.True(_table.Connections() - before < 2);
+        }
+
+        [Fact]
         public void WriteConfiguration_WritesThePageBack_AndTheReceiverReadsWithIt()
         {
             var config = _table.Config();

@@ -151,6 +151,19 @@ namespace Galmevex.Tests
         }
 
         [Fact]
+        public void Receive_WhenCountQueryFails_ReadsWithoutProgress()
+        {
+            using (var table = new TestTable(prefix: "log-"))
+            {
+                table.Insert(T0, "INFO", "from a table whose name the count query does not quote");
+                using (Start(table.Config()))
+                    Assert.Single(WaitFor(1));
+            }
+            Assert.Empty(_progress);
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
         public void Receive_DateTimeKey_BringsRepeatedTimestampsOnce()
         {
             _table.Insert(T0, "INFO", "a");

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Galmevex.Log4View;
@@ -30,6 +31,21 @@ namespace Galmevex.Tests
             Assert.False(dateKey.IsUnique);
             dateKey.Value = new DateTime(2026, 2, 3, 4, 5, 6, 7);
             Assert.Equal("2026-02-03T04:05:06.007", dateKey.ParameterValue);
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                // A Buddhist calendar year and a "." time separator must not reach the query.
+                foreach (var name in new[] { "th-TH", "fi-FI" })
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo(name);
+                    Assert.Equal("2026-02-03T04:05:06.007", dateKey.ParameterValue);
+                    Assert.Equal("2026-02-03 04:05:06.007", new OracleEngine().GetParameterValue(dateKey));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(DbType.DateTime, dateKey.DbType);
             Assert.Throws<ArgumentOutOfRangeException>(() => new MessageKey("Name", typeof(string)));
         }
@@ -96,9 +112,9 @@ namespace Galmevex.Tests
         [Fact]
         public void TypeConversions_BetweenClrAndDbTypes()
         {
-            Assert.Equal(new[] { "Int32", "String", "DateTime", "Object" },
+            Assert.Equal(new[] { "Int32", "String", "DateTime", "Guid" },
                 new[] { typeof(int), typeof(char), typeof(DateTime), typeof(Guid) }.Select(t => t.ToDbType().ToString()));
-            Assert.Equal(new[] { typeof(string), typeof(DateTime), typeof(byte), typeof(DBNull) },
+            Assert.Equal(new[] { typeof(string), typeof(DateTime), typeof(sbyte), typeof(DBNull) },
                 new[] { DbType.AnsiString, DbType.Date, DbType.SByte, DbType.Xml }.Select(DbReceiver.ConvertDbType));
         }
     }

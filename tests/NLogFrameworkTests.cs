@@ -77,7 +77,8 @@ namespace Galmevex.Tests
         [Fact]
         public void Macros_ResolveArguments_AndLeaveUnknownFolders()
         {
-            Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd") + ".log", Macro.Resolve("${date:format=yyyy-MM-dd}.log"));
+            var day = DateTime.Now.ToString("yyyy-MM-dd");
+            Assert.Equal(day + "/app-" + day + ".log", Macro.Resolve("${date:format=yyyy-MM-dd}/app-${date:format=yyyy-MM-dd}.log"));
             Assert.Equal("${specialfolder:folder=NoSuchFolder}/x.log", Macro.Resolve("${specialfolder:folder=NoSuchFolder}/x.log"));
             Assert.Equal("${environment}/x", Macro.Resolve("${environment}/x"));
         }
@@ -99,6 +100,7 @@ namespace Galmevex.Tests
             var patterns = parser.Parse("${date:format=yyyy-MM-dd} [${level}] ${unknown} ${mdc:item=user} ${message}").ToList();
             Assert.Equal(new[] { "Date{yyyy-MM-dd}", " [Level", " MappedContext{user}", " Message", "Newline" }, patterns.Select(p => p.ToString()));
             Assert.True(patterns.Last().IsEOL);
+            Assert.Equal("Date{HH:mm:ss}", parser.Parse(@"${date:format=HH\:mm\:ss} ${message}").First.ToString());
 
             Assert.True(parser.CheckPatternForUniqueness("${date} [${level}] ${message}"));
             Assert.False(parser.CheckPatternForUniqueness("${date} ${message}"));

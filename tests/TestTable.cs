@@ -14,10 +14,10 @@ namespace Galmevex.Tests
     {
         public static readonly string ConnectionString = ConfigurationManager.AppSettings["Db.ConnectionString"];
 
-        public TestTable(string keyColumn = "Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY, ")
+        public TestTable(string keyColumn = "Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY, ", string prefix = "t")
         {
-            Name = "t" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            Execute("CREATE TABLE " + Name + " (" + keyColumn +
+            Name = prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
+            Execute("CREATE TABLE `" + Name + "` (" + keyColumn +
                 "Date DATETIME NOT NULL, Level VARCHAR(50), Thread VARCHAR(255), Logger VARCHAR(255), Message TEXT, Exception TEXT)");
         }
 
@@ -25,11 +25,17 @@ namespace Galmevex.Tests
 
         public void Insert(DateTime date, string level, string message, string exception = null)
         {
-            Execute("INSERT INTO " + Name + " (Date, Level, Thread, Logger, Message, Exception) VALUES (@date, @level, 'main', 'Test.Logger', @message, @exception)",
+            Execute("INSERT INTO `" + Name + "` (Date, Level, Thread, Logger, Message, Exception) VALUES (@date, @level, 'main', 'Test.Logger', @message, @exception)",
                 "@date", date, "@level", level, "@message", message, "@exception", exception);
         }
 
-        private void Execute(string sql, params object[] parameters)
+        /// <summary>The server's connections of the test user, open or idle in a pool.</summary>
+        public long Connections()
+        {
+            return Convert.ToInt64(Execute("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = SUBSTRING_INDEX(USER(), '@', 1)"));
+        }
+
+        private object Execute(string sql, params object[] parameters)
         {
             using (var connection = new MySqlConnection(ConnectionString))
             using (var command = new MySqlCommand(sql, connection))
@@ -37,7 +43,7 @@ namespace Galmevex.Tests
                 for (var i = 0; i < parameters.Length; i += 2)
                     command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
                 connection.Open();
-                command.ExecuteNonQuery();
+                return command.ExecuteScalar();
             }
         }
 
@@ -67,7 +73,7 @@ namespace Galmevex.Tests
 
         public void Dispose()
         {
-            Execute("DROP TABLE " + Name);
+            Execute("DROP TABLE `" + Name + "`");
         }
     }
 }

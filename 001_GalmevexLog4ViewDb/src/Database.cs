@@ -227,7 +227,7 @@ namespace Galmevex.Log4View.Db
 					// query.
 					foreach (var sql in _dbEngine.InitSessionCommands)
 					{
-						var command = _connection.CreateCommand();
+						using var command = _connection.CreateCommand();
 						command.CommandText = sql;
 						command.ExecuteNonQuery();
 					}

@@ -322,7 +322,7 @@ namespace Galmevex.Log4View.Db
             {
                 try
                 {
-                    var db = new Database(cbDatabaseProvider.Text, tbConnectionString.Text);
+                    using var db = new Database(cbDatabaseProvider.Text, tbConnectionString.Text);
                     db.Open();
                     var tables = db.GetTables();
                     cbDatabaseTable.Properties.Items.Clear();
@@ -357,7 +357,7 @@ namespace Galmevex.Log4View.Db
                 return null;
             }
 
-            var db = new Database(cbDatabaseProvider.Text, tbConnectionString.Text);
+            using var db = new Database(cbDatabaseProvider.Text, tbConnectionString.Text);
             db.Open();
             var schema = db.GetTableSchema(cbDatabaseTable.Text);
             if(schema == null)
@@ -558,7 +558,7 @@ namespace Galmevex.Log4View.Db
                 {
                     if (_connectionState != DbConnectionState.NotOk && cbDatabaseTable.Text.Length > 0)
                     {
-                        var db = new Database(cbDatabaseProvider.Text, tbConnectionString.Text);
+                        using var db = new Database(cbDatabaseProvider.Text, tbConnectionString.Text);
                         db.Open();
 
                         var table = cbDatabaseTable.Text;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data.Common;
+using System.Globalization;
 using Galmevex.Log4View.Utils.Logging;
 
 namespace Galmevex.Log4View.Db
@@ -227,7 +228,7 @@ namespace Galmevex.Log4View.Db
 			// Oracle keys are always bound as strings; a DateTime becomes e.g. "2020-01-02
 			// 03:04:05.678".
 			if (key.Type == typeof (DateTime))
-				return ((DateTime) key.Value).ToString("yyyy-MM-dd HH:mm:ss.fff");
+				return ((DateTime) key.Value).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 			return key.Value.ToString();
 		}
 

@@ -8,8 +8,7 @@ namespace Galmevex.Log4View.Db
 	{
 		/// <summary>
 		/// Maps a CLR type to a DbType. Char and TypeCode.Empty map to String; Guid and
-		/// DateTimeOffset are matched by name because their TypeCode is Object. Note that
-		/// TypeCode.Object is returned first, so those name checks are never reached.
+		/// DateTimeOffset are matched by name because their TypeCode is Object.
 		/// </summary>
 		public static DbType ToDbType(this Type type)
 		{
@@ -19,7 +18,9 @@ namespace Galmevex.Log4View.Db
 				case TypeCode.Empty:
 					return DbType.String;
 				case TypeCode.Object:
-					return DbType.Object;
+					if (type != typeof(Guid) && type != typeof(DateTimeOffset))
+						return DbType.Object;
+					break;
 				case TypeCode.Boolean:
 					return DbType.Boolean;
 				case TypeCode.Char:

@@ -168,14 +168,22 @@ namespace Galmevex.Log4View.Db
 
         private void MonitorDatabase()
         {
-            var count = _countQuery.ExecuteScalar();
-            if (count != null && MainForm != null)
+            try
             {
-                // The total is capped at MessageList.MaxSize, matching the cap on the read query,
-                // so that progress fractions stay at or below 1.
-                _initialMessageCount = Math.Min(Convert.ToDouble(count), MessageList.MaxSize);
-                MainForm.ShowProgressBar(string.Format(CultureInfo.CurrentCulture,
-                    Resources.Resource.ReadingRecords, _initialMessageCount));
+                var count = _countQuery.ExecuteScalar();
+                if (count != null && MainForm != null)
+                {
+                    // The total is capped at MessageList.MaxSize, matching the cap on the read query,
+                    // so that progress fractions stay at or below 1.
+                    _initialMessageCount = Math.Min(Convert.ToDouble(count), MessageList.MaxSize);
+                    MainForm.ShowProgressBar(string.Format(CultureInfo.CurrentCulture,
+                        Resources.Resource.ReadingRecords, _initialMessageCount));
+                }
+            }
+            catch (Exception ex)
+            {
+                // Without a count the rows are still read, only without a progress bar.
+                Logger.Error(ex);
             }
             do
             {
@@ -344,6 +352,8 @@ namespace Galmevex.Log4View.Db
                 case DbType.Object:
                     return typeof(object);
                 case DbType.SByte:
+                    return typeof(sbyte);
+                case DbType.Byte:
                     return typeof(byte);
                 case DbType.Boolean:
                     return typeof(Boolean);

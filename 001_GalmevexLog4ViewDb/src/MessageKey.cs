@@ -73,7 +73,7 @@ namespace Galmevex.Log4View.Db
 					//
 					//This format is not the one that fields use (local specific)
 					//but databases will be able to sort and filter dates correctly.
-					return ((DateTime)_value).ToString(@"yyyy-MM-ddTHH:mm:ss.fff");
+					return ((DateTime)_value).ToString(@"yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture);
 				}
 				return _value.ToString();
 			}

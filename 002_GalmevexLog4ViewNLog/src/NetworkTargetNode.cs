@@ -16,7 +16,7 @@ namespace Galmevex.Log4View.NLog
         {
             NewLine = GetAttributeBool("newLine", false);
             MaxMessageSize = GetAttributeInt("maxMessageSize", 65000);
-            var url = GetAttributeString("address", null); //e.g. tcp://localhost:9999
+            var url = GetAttributeString("address", string.Empty); //e.g. tcp://localhost:9999
             var ids = url.Split(':');
             // Any other number of colon parts, such as an IPv6 host, leaves Protocol, Address and
             // Port unset.

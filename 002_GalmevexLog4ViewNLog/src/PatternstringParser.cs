@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using Galmevex.Log4View.Frameworks;
 using Galmevex.Log4View.Parser;
 using Galmevex.Log4View.Utils.Collections;
@@ -163,14 +164,15 @@ namespace Galmevex.Log4View.NLog
             }
 
             string patternTerm = patternString.Substring(pos, end - pos);
-            var terms = patternTerm.Split(':');
+            // NLog escapes a colon inside an option value as "\:", e.g. "${date:format=HH\:mm}".
+            var terms = Regex.Split(patternTerm, @"(?<!\\):");
             var patternName = terms[0].ToLowerInvariant();
             pos = end + 1;
             string item = null;
             var parameters = new StringDictionary();
             for (int i = 1; i < terms.Length; i++)
             {
-                var keyValue = terms[i].Split('=');
+                var keyValue = terms[i].Replace(@"\:", ":").Split('=');
                 if (keyValue.Length == 2)
                 {
                     parameters[keyValue[0]] = keyValue[1];

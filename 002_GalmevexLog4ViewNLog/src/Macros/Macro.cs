@@ -39,9 +39,11 @@ namespace Galmevex.Log4View.NLog.Macros
             while ((token = Parse(source, ref start)) != null)
             {
                 var length = source.Length;
+                // Every occurrence of the token is replaced at once, each by the same text.
+                var occurrences = source.Split(new[] { token.ToString() }, StringSplitOptions.None).Length - 1;
                 source = ReplaceToken(token, source);
                 // The search resumes behind the replaced text, wherever the replacement moved it.
-                start += source.Length - length;
+                start += (source.Length - length) / occurrences;
             }
             return source;
         }
