@@ -27,12 +27,12 @@ namespace Galmevex.Log4View.Db
         {
         }
 
-        public DBColumn(string name, string pattern, ParserType pt, bool key, Type dt)
+        public DBColumn(string name, string pattern, ParserType parserType, bool key, Type type)
         {
             Name = name;
             Pattern = pattern;
-            ParserType = pt;
-            Type = dt;
+            ParserType = parserType;
+            Type = type;
             IsKey = key;
         }
 

@@ -42,12 +42,12 @@ namespace Galmevex.Log4View.Db
 				// naming a connection class.
 				var className = connectionType;
 				var assemblyName = "";
-				var j = connectionType.IndexOf(',');
-				if (j > -1)
+				var commaIndex = connectionType.IndexOf(',');
+				if (commaIndex > -1)
 				{
-					className = connectionType.Substring(0, j).Trim();
-					if (connectionType.Length > j + 1)
-						assemblyName = connectionType.Substring(j + 1).Trim();
+					className = connectionType.Substring(0, commaIndex).Trim();
+					if (connectionType.Length > commaIndex + 1)
+						assemblyName = connectionType.Substring(commaIndex + 1).Trim();
 				}
 
 				if (string.IsNullOrEmpty(assemblyName) && className != "")
@@ -115,8 +115,7 @@ namespace Galmevex.Log4View.Db
 		{
 			try
 			{
-				var nAssemblyName = new AssemblyName(assemblyName);
-				var assembly = Assembly.Load(nAssemblyName);
+				var assembly = Assembly.Load(new AssemblyName(assemblyName));
 
 				foreach (var type in assembly.GetTypes())
 				{
@@ -124,13 +123,13 @@ namespace Galmevex.Log4View.Db
 					{
 						if (type.IsSubclassOf(typeof(DbProviderFactory)))
 						{
-							var fac = (DbProviderFactory)type.InvokeMember("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetField, null, null, new object[] { }, CultureInfo.CurrentCulture);
-							if (fac != null)
+							var factory = (DbProviderFactory)type.InvokeMember("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetField, null, null, new object[] { }, CultureInfo.CurrentCulture);
+							if (factory != null)
 							{
-								var tempConnection = fac.CreateConnection();
+								var tempConnection = factory.CreateConnection();
 								if (tempConnection != null && className == tempConnection.GetType().FullName)
 								{
-									return fac;
+									return factory;
 								}
 							}
 						}

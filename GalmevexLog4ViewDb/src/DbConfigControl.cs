@@ -288,7 +288,7 @@ namespace Galmevex.Log4View.Db
             CheckConnection();
         }
         
-        private void tbConnectionStatus_Properties_Click(object sender, EventArgs e)
+        private void cbConnectionStatus_Properties_Click(object sender, EventArgs e)
         {
             if (_lastConnectionError != null)
             {
@@ -317,7 +317,7 @@ namespace Galmevex.Log4View.Db
         private void FillTableComboBox()
         {
             // The current table is kept; the first table is chosen only when none was set.
-            string tmp = cbDatabaseTable.Text;
+            string currentTable = cbDatabaseTable.Text;
             if (!String.IsNullOrEmpty(tbConnectionString.Text))
             {
                 try
@@ -327,7 +327,7 @@ namespace Galmevex.Log4View.Db
                     var tables = db.GetTables();
                     cbDatabaseTable.Properties.Items.Clear();
                     cbDatabaseTable.Properties.Items.AddRange(tables);
-                    if (tables.Count > 0 && tmp == string.Empty)
+                    if (tables.Count > 0 && currentTable == string.Empty)
                         cbDatabaseTable.Text = tables[0];
                     // Long lists of more than 100 tables get a taller drop-down of 20 rows.
                     if (tables.Count > 100)
@@ -663,7 +663,7 @@ namespace Galmevex.Log4View.Db
             this.cbConnectionStatus.Name = "cbConnectionStatus";
             this.cbConnectionStatus.Properties.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
             new DevExpress.XtraEditors.Controls.EditorButton(((DevExpress.XtraEditors.Controls.ButtonPredefines)(resources.GetObject("cbConnectionStatus.Properties.Buttons"))), resources.GetString("cbConnectionStatus.Properties.Buttons1"), ((int)(resources.GetObject("cbConnectionStatus.Properties.Buttons2"))), ((bool)(resources.GetObject("cbConnectionStatus.Properties.Buttons3"))), ((bool)(resources.GetObject("cbConnectionStatus.Properties.Buttons4"))), ((bool)(resources.GetObject("cbConnectionStatus.Properties.Buttons5"))), ((DevExpress.XtraEditors.ImageLocation)(resources.GetObject("cbConnectionStatus.Properties.Buttons6"))), ((System.Drawing.Image)(resources.GetObject("cbConnectionStatus.Properties.Buttons7"))), new DevExpress.Utils.KeyShortcut(System.Windows.Forms.Keys.None), serializableAppearanceObject1, resources.GetString("cbConnectionStatus.Properties.Buttons8"), resources.GetObject("cbConnectionStatus.Properties.Buttons9"), ((DevExpress.Utils.SuperToolTip)(resources.GetObject("cbConnectionStatus.Properties.Buttons10"))), ((bool)(resources.GetObject("cbConnectionStatus.Properties.Buttons11"))))});
-            this.cbConnectionStatus.Properties.Click += new System.EventHandler(this.tbConnectionStatus_Properties_Click);
+            this.cbConnectionStatus.Properties.Click += new System.EventHandler(this.cbConnectionStatus_Properties_Click);
             this.helpProvider.SetShowHelp(this.cbConnectionStatus, ((bool)(resources.GetObject("cbConnectionStatus.ShowHelp"))));
             // 
             // gdTableColumns

@@ -49,10 +49,10 @@ namespace Galmevex.Log4View.Db
 
 		#endregion
         
-        public DbReceiver(IReceiverFactory factory, ReceiverConfig recRow)
-            : base(factory, recRow)
+        public DbReceiver(IReceiverFactory factory, ReceiverConfig receiverConfig)
+            : base(factory, receiverConfig)
 		{
-			var config = (DbReceiverConfig) recRow;
+			var config = (DbReceiverConfig) receiverConfig;
 			_columns = new DBColumns(config.DbColumns);
 			_messageKey = _columns.Key;
 			_tableName = config.DatabaseTable;
@@ -144,19 +144,19 @@ namespace Galmevex.Log4View.Db
                 if (dateColumn != null)
                 {
                     string column = _database.QuoteName(dateColumn.Name);
-                    var str1 = _database.GetParameterName(1);
-                    var str2 = _database.GetParameterName(2);
-                    where = string.Format("{3} {0} >= {1} AND {0} <= {2}", column, str1, str2, prefix);
-                    var parameter1 = command.CreateParameter();
-                    parameter1.ParameterName = str1;
-                    parameter1.DbType = dateColumn.Type.ToDbType();
-                    parameter1.Value = ReadFrom;
-                    command.Parameters.Add(parameter1);
-                    var parameter2 = command.CreateParameter();
-                    parameter2.ParameterName = str2;
-                    parameter2.DbType = dateColumn.Type.ToDbType();
-                    parameter2.Value = ReadUntil;
-                    command.Parameters.Add(parameter2);
+                    var fromParameterName = _database.GetParameterName(1);
+                    var untilParameterName = _database.GetParameterName(2);
+                    where = string.Format("{3} {0} >= {1} AND {0} <= {2}", column, fromParameterName, untilParameterName, prefix);
+                    var fromParameter = command.CreateParameter();
+                    fromParameter.ParameterName = fromParameterName;
+                    fromParameter.DbType = dateColumn.Type.ToDbType();
+                    fromParameter.Value = ReadFrom;
+                    command.Parameters.Add(fromParameter);
+                    var untilParameter = command.CreateParameter();
+                    untilParameter.ParameterName = untilParameterName;
+                    untilParameter.DbType = dateColumn.Type.ToDbType();
+                    untilParameter.Value = ReadUntil;
+                    command.Parameters.Add(untilParameter);
                 }
             }
             return where;

@@ -61,9 +61,9 @@ namespace Galmevex.Log4View.Db
 			}
 		}
 
-		public ILogReceiver CreateReceiver(ReceiverConfig recRow)
+		public ILogReceiver CreateReceiver(ReceiverConfig receiverConfig)
 		{
-			return new DbReceiver(this, recRow);
+			return new DbReceiver(this, receiverConfig);
 		}
 
 		public ReceiverConfig CreateReceiverDefinition()

@@ -14,7 +14,7 @@ namespace Galmevex.Log4View.LogEmiter
     public override void Proc2(int amount)
     {
       // The logger is picked before the try, so the catch block can use it.
-      var l = Loggers[Rand.Next(0, Loggers.Count)];
+      var logger = Loggers[Rand.Next(0, Loggers.Count)];
       try
       {
         // Runs first, so the base messages and its context scope end before any error here is
@@ -25,14 +25,14 @@ namespace Galmevex.Log4View.LogEmiter
           throw new ApplicationException("Amount less than 30000");
         if (amount > 120000)
         {
-          l.Error("Amount {0} is > 120000", amount);
+          logger.Error("Amount {0} is > 120000", amount);
           LogEmiterForm.MsgCount++;
         }
       }
       catch (Exception ex)
       {
-        l.Error("Exception in Proc2", ex);
-        l.Error("Stacktrace: {0}", Environment.StackTrace);
+        logger.Error("Exception in Proc2", ex);
+        logger.Error("Stacktrace: {0}", Environment.StackTrace);
         // Counts the two error messages written above.
         LogEmiterForm.MsgCount +=2;
       }

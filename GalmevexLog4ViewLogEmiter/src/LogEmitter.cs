@@ -115,23 +115,23 @@ GO";
     public void Proc1(int age)
     {
       // The upper bound is exclusive, so with 37 loggers the index is 0 to 36.
-      var l = Loggers[Rand.Next(0, Loggers.Count)];
-      l.Debug("Proc1 entered");
+      var logger = Loggers[Rand.Next(0, Loggers.Count)];
+      logger.Debug("Proc1 entered");
       LogEmiterForm.MsgCount++;
       if (age == 0)
-        l.Error("Another procedure 'VeryLongComplicatedProcedureName' has already entered the method 'EvenLongerAndMoreComplicatedMethodName'");
+        logger.Error("Another procedure 'VeryLongComplicatedProcedureName' has already entered the method 'EvenLongerAndMoreComplicatedMethodName'");
       else if (age > 70)
       {
         // The int age widens to decimal; the message goes to the logger of GenericClass<decimal>,
         // which is not in Loggers.
-        var g = new GenericClass<decimal>(age);
-        g.Log("Age {0} is over 70");
+        var genericClass = new GenericClass<decimal>(age);
+        genericClass.Log("Age {0} is over 70");
       }
       else
-        l.Info("Age {0} processed", age);
+        logger.Info("Age {0} processed", age);
       LogEmiterForm.MsgCount++;
-      l.Debug("Proc1 left 0");
-      l.Debug("Proc1 left 1");
+      logger.Debug("Proc1 left 0");
+      logger.Debug("Proc1 left 1");
       LogEmiterForm.MsgCount++;
     }
 
@@ -141,15 +141,15 @@ GO";
       // block.
       using (log4net.NDC.Push("Proc2 NDC"))
       {
-        var l = Loggers[Rand.Next(0, Loggers.Count)];
-        l.Debug("Proc2 entered");
+        var logger = Loggers[Rand.Next(0, Loggers.Count)];
+        logger.Debug("Proc2 entered");
         if (amount < 0)
-          l.Fatal("Amount < 0");
+          logger.Fatal("Amount < 0");
         else if (amount > 100000)
-          l.Warn("The payed amount {0} which was settled today is > 100000", amount);
+          logger.Warn("The payed amount {0} which was settled today is > 100000", amount);
         else
-          l.Info("Amount {0} processed", amount);
-        l.Debug("Proc2 left");
+          logger.Info("Amount {0} processed", amount);
+        logger.Debug("Proc2 left");
         // Counts the three messages written above: entered, branch and left.
         LogEmiterForm.MsgCount +=3;
         // Next(100) returns 0 to 99, so only 97, 98 and 99 pass: about 3 calls in 100 advance the

@@ -25,8 +25,8 @@ namespace Galmevex.Log4View.NLog
                 Protocol = ParseProtocol(ids[0]);
                 Address = ids[1].TrimStart('/');
                 // A non-numeric port leaves Port at zero.
-                int.TryParse(ids[2], out int _port);
-                Port = _port;
+                int.TryParse(ids[2], out int port);
+                Port = port;
             }
         }
 

@@ -24,7 +24,7 @@ namespace Galmevex.Log4View.NLog
         /// <summary>
         /// Pattern terminator
         /// </summary>
-        private const char PatterrnTerminator = '}';
+        private const char PatternTerminator = '}';
 
         /// <summary>
         /// NLog layout renderer to Pattern mappings.
@@ -155,7 +155,7 @@ namespace Galmevex.Log4View.NLog
         {
             // Nested braces are not supported: the first "}" ends the term, so
             // "${date:format=${x}}" breaks.
-            var end = patternString.IndexOf(PatterrnTerminator, pos);
+            var end = patternString.IndexOf(PatternTerminator, pos);
             if (end < 0)
             {
                 // An unterminated "${" consumes the rest of the string so Parse stops looping.

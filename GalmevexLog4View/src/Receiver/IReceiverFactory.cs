@@ -22,7 +22,7 @@ namespace Galmevex.Log4View.Receiver
         /// </summary>
         IEnumerable<Type> ConfigType { get; }
 
-        ILogReceiver CreateReceiver(ReceiverConfig recRow);
+        ILogReceiver CreateReceiver(ReceiverConfig receiverConfig);
         ReceiverConfig CreateReceiverDefinition();
 
         /// <summary>
