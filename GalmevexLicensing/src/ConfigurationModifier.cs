@@ -83,7 +83,7 @@ namespace Galmevex.Licensing
 
         private static XmlNode GetOrCreateNode(XmlNode rootNode, string nodeName)
         {
-            var configDoc = (rootNode.OwnerDocument);
+            var configDoc = rootNode.OwnerDocument;
             var allNodes = configDoc.GetElementsByTagName(nodeName);
             // Only a direct child of rootNode is reused; an element with the same name elsewhere
             // in the file is ignored.
@@ -102,7 +102,7 @@ namespace Galmevex.Licensing
             var doc = node.OwnerDocument;
             var attr = doc.CreateAttribute(attributeName);
             attr.Value = attributeValue;
-            node.Attributes.SetNamedItem(attr); ;
+            node.Attributes.SetNamedItem(attr);
         }
     }
 }

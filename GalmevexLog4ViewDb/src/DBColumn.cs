@@ -88,8 +88,7 @@ namespace Galmevex.Log4View.Db
             // node; other patterns go through a buffer parser.
             if (patterns.Count == 2)
                 return new ElementParser(patterns.First);
-            IElementParser bufferParser = new BufferParser(null, patterns);
-            return bufferParser;
+            return new BufferParser(null, patterns);
         }
 
         public override bool Equals(object obj)

@@ -163,16 +163,14 @@ namespace Galmevex.Log4View.Db
             _receiverConfig.DbColumns.Clear();
             foreach (var col in _dbColumns)
             {
-                var newCol = new DbColumnConfig
+                _receiverConfig.DbColumns.Add(new DbColumnConfig
                     {
                         Pattern = col.Pattern, 
                         Name = col.Name,
                         ParserType = col.ParserType, 
                         Type = new SerializableType(col.Type), 
                         IsKey = col.IsKey
-                    };
-
-                _receiverConfig.DbColumns.Add(newCol);
+                    });
             }
         }
 

@@ -30,7 +30,7 @@ namespace Galmevex.Log4View.Db
 			DatabaseTable = string.Empty;
 			ConnectionString = string.Empty;
 			DatabaseProvider = string.Empty;
-			Name = string.Format("DB Receiver");
+			Name = "DB Receiver";
 			RefreshInterval = 1000;
 		}
 
@@ -52,15 +52,14 @@ namespace Galmevex.Log4View.Db
 				{
 					// Imported columns are never marked as key; the key column has to be chosen
 					// afterwards.
-					var destColumn = new DbColumnConfig
+					_dbColumns.Add(new DbColumnConfig
 					{
 						Name = sourceParam.Name,
 						Pattern = sourceParam.ConversionPattern,
 						ParserType = sourceParam.ParserType,
 						Type = (SerializableType)DbReceiver.ConvertDbType(sourceParam.DbType),
 						IsKey = false,
-					};
-					_dbColumns.Add(destColumn);
+					});
 				}
 			}
 			if (source != null)
@@ -85,15 +84,14 @@ namespace Galmevex.Log4View.Db
 
 			foreach (var parameter in oldConfig.DBParameters)
 			{
-				var destColumn = new DbColumnConfig
+				_dbColumns.Add(new DbColumnConfig
 				{
 					Pattern = parameter.ConversionPattern,
 					IsKey = parameter.Key,
 					Name = parameter.Name,
 					ParserType = parameter.ParserTypeEnum,
 					Type = (SerializableType)parameter.Type
-				};
-				_dbColumns.Add(destColumn);
+				});
 			}
 		}
 

@@ -135,7 +135,7 @@ namespace Galmevex.Log4View.NLog
             string typeName = typeNames[0].ToLowerInvariant();
             switch (typeName)
             {
-                case ("log4jxmleventlayout"):
+                case "log4jxmleventlayout":
                     return new Layout(ParserType.LogEvent, FrameworkId);
                 default:
                     return new Layout(ParserType.None, FrameworkId);

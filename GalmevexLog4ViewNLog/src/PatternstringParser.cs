@@ -91,10 +91,10 @@ namespace Galmevex.Log4View.NLog
                 pos = patternString.Substring(pos).IndexOf(PatternSeparator) + pos;
                 if (patternString.Length > pos)
                 {
-                    pos = pos + 2; // skip pattern separator (must be 2 chars, to differentiate from "$" literal)
+                    pos += PatternSeparator.Length; // skip pattern separator (two chars, to differentiate from "$" literal)
                     // The prefix is the literal text between the previous renderer's closing brace
                     // and this "${".
-                    var prefix = patternString.Substring(start, pos - start - 2);
+                    var prefix = patternString.Substring(start, pos - start - PatternSeparator.Length);
                     ConversionPattern conversionPattern = ExtractPattern(patternString, ref pos);
                     if (conversionPattern != null)
                     {

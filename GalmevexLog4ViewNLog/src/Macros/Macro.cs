@@ -26,9 +26,8 @@ namespace Galmevex.Log4View.NLog.Macros
 
         public static string Resolve(string raw)
         {
-            var result = raw;
             // Each macro rewrites the output of the previous one.
-            return Macros.Aggregate(result, (current, macro) => macro.Replace(current));
+            return Macros.Aggregate(raw, (current, macro) => macro.Replace(current));
         }
 
         private readonly string _id;
