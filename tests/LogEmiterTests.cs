@@ -111,7 +111,9 @@ namespace Galmevex.Tests
             emitter.Proc2(200000);
             errorEmitter.Proc2(100);
             errorEmitter.Proc2(125000);
-            Assert.Equal(start + 3 + 3 + 3 + 3 + 5 + 4, LogEmiterForm.MsgCount);
+            // About one Proc2 call in 33 also moves the state machine on, which writes and counts one more message.
+            var stateChanges = _log4net.GetEvents().Count(e => e.LoggerName == "StateLogger" && e.RenderedMessage.StartsWith("State changed", StringComparison.Ordinal));
+            Assert.Equal(start + 3 + 3 + 3 + 3 + 5 + 4 + stateChanges, LogEmiterForm.MsgCount);
 
             var messages = _log4net.GetEvents().Where(e => e.LoggerName.StartsWith("galmevex.LogEmiter", StringComparison.Ordinal)
                 || e.LoggerName.Contains("GenericClass")).Select(e => e.Level.Name + " " + e.RenderedMessage).ToList();
